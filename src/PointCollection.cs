@@ -3,7 +3,7 @@ using System.Collections;
 using System.Drawing;
 
 namespace Text2Video{
-  public class PointCollection : CollectionBase{
+  public partial class PointCollection : CollectionBase{
     public PointF this[int i]
     {
       get {return (PointF)this.List[i]; }
@@ -42,9 +42,6 @@ namespace Text2Video{
             this.List[i]=value;
         }
       }
-    }
-    public int Add(PointF value){
-      return(List.Add(value));
     }
     public int IndexOf(PointF value){
       return(List.IndexOf(value));

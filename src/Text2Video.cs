@@ -726,6 +726,31 @@ namespace Text2Video
 		    
 		  }
 		}
+
+		private void timings_MouseDown(object sender, System.Windows.Forms.MouseEventArgs args)
+		{
+		  if(args.Button != System.Windows.Forms.MouseButtons.Left)
+		    return;
+
+		  // Pick the point whose handle is under the mouse...
+		  bool picked = false;
+		  foreach(PointF p in points){
+		    if(Math.Abs(args.X - p.X) <= CPSIZE/2 && Math.Abs(args.Y - p.Y) <= CPSIZE/2){
+		      selectedPoint = p;
+		      picked = true;
+		      break;
+		    }
+		  }
+
+		  // ...or add a new point where the mouse is.
+		  if(!picked){
+		    selectedPoint = new PointF(args.X, args.Y);
+		    points.Add(selectedPoint);
+		  }
+
+		  timingsDrag = true;
+		  timings.Refresh();
+		}
 		
 		private void lines_MouseUp(object sender, System.Windows.Forms.MouseEventArgs args)
 		{
