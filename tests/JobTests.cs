@@ -122,7 +122,8 @@ namespace Text2Video.Tests
     {
       Lines.Text = "W";
       Lines.SelectAll();
-      int smallHeight = app.Preview().Ink(Color.White).Max(p => p.Y) - app.Preview().Ink(Color.White).Min(p => p.Y);
+      var small = app.Preview().Ink(Color.White);
+      int smallHeight = small.Max(p => p.Y) - small.Min(p => p.Y);
       LargeFont();
       app.Get<ColorDialog>("fontColor").Color = Color.Red;
       app.Press("fontColorButton_Click");
