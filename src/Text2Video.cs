@@ -99,8 +99,8 @@ namespace Text2Video
 		  formats.Add("PAL", 720, 576);
 		  formats.Add("NTSC", 720, 480);
       
-      openFileDialog.InitialDirectory = Application.ExecutablePath;
-      saveFileDialog.InitialDirectory = Application.ExecutablePath;
+      openFileDialog.InitialDirectory = Application.StartupPath;
+      saveFileDialog.InitialDirectory = Application.StartupPath;
 		}
 
 		/// <summary>
@@ -682,6 +682,7 @@ namespace Text2Video
 		    // Each handle is a square of side CPSIZE centred on its point.
 		    g.DrawRectangle(blackPen, p.X-3, p.Y-3, 6, 6);
 		  }
+		  blackPen.Dispose();
 		}
 
 		private void timings_MouseUp(object sender, System.Windows.Forms.MouseEventArgs args)
@@ -846,21 +847,26 @@ namespace Text2Video
 		  
 		  // Background
 		  if(openFileDialog.FileName != ""){
+		    Image background = Image.FromFile(openFileDialog.FileName);
 		    if(fitBackground.Checked)
-		      g.DrawImage(Image.FromFile(openFileDialog.FileName), 0, 0, formats[selectedFormat].Width, formats[selectedFormat].Height);
+		      g.DrawImage(background, 0, 0, formats[selectedFormat].Width, formats[selectedFormat].Height);
             else
-		      g.DrawImage(Image.FromFile(openFileDialog.FileName), 0, 0);
-		      
+		      g.DrawImage(background, 0, 0);
+		    background.Dispose();
 		  }
 		  
 		  // Text
-		  g.DrawString(lines.SelectedText.Replace("|", "\r\n"), fontDialog.Font, new SolidBrush(fontColor.Color), x, y);
+		  SolidBrush brush = new SolidBrush(fontColor.Color);
+		  g.DrawString(lines.SelectedText.Replace("|", "\r\n"), fontDialog.Font, brush, x, y);
+		  brush.Dispose();
+		  g.Dispose();
 		  
 		  // -- End drawing area --
 		  
 		  
 		  
 		  args.Graphics.DrawImage(bitmap, 0, 0, preview.Width, preview.Height);
+		  bitmap.Dispose();
 
 		  // Has no effect on the preview, as nothing is drawn after it.
 		  args.Graphics.ScaleTransform(preview.Width/((float)formats[selectedFormat].Width), preview.Height/((float)formats[selectedFormat].Height));
@@ -1141,6 +1147,8 @@ namespace Text2Video
 
         // Finish and tell the user.
   	    writer.Close();
+  	    if(background != null)
+  	      background.Dispose();
 		    MessageBox.Show("Finished writing movie.", "Done!", MessageBoxButtons.OK, MessageBoxIcon.Information);
 		    
 		    }
@@ -1165,6 +1173,9 @@ namespace Text2Video
 			 // A part with a dash is a range; digits on the left mean a numeric range, otherwise a
 			 // letter range.
 			 if(aPart.Length > 1){
+			   // A range with an end still missing ("1-", "a-", "-") adds nothing.
+			   if(aPart[0] == "" || aPart[1] == "")
+			     continue;
 			   if(Regex.IsMatch(aPart[0], "[0-9]")){
 			     // Ranges run in either direction: "3-1" adds 3, 2, 1.
 			     if(Int32.Parse(aPart[0]) < Int32.Parse(aPart[1]))

@@ -54,6 +54,9 @@ namespace Text2Video.Tests
     public void Job2_AddAppendsTheRangeOneValueALine()
     {
       Add("1,2,3-5,6,7");
+      // A range with an end still missing, as the pattern lets it through while typed, adds nothing.
+      Add("1-");
+      Add("a-");
       Assert.Equal("1\r\n2\r\n3\r\n4\r\n5\r\n6\r\n7\r\n", Lines.Text);
     }
 
