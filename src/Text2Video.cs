@@ -55,18 +55,18 @@ namespace Text2Video
 	  private System.Windows.Forms.Button helpButton;
 	  private System.Windows.Forms.SaveFileDialog saveFileDialog;
 	  private System.Windows.Forms.MainMenu mainMenu;
-	  private System.Windows.Forms.MenuItem menuItem1;
-	  private System.Windows.Forms.MenuItem menuItem2;
-	  private System.Windows.Forms.MenuItem menuItem3;
-	  private System.Windows.Forms.MenuItem menuItem4;
+	  private System.Windows.Forms.MenuItem fileMenuItem;
+	  private System.Windows.Forms.MenuItem exitMenuItem;
+	  private System.Windows.Forms.MenuItem helpMenuItem;
+	  private System.Windows.Forms.MenuItem aboutMenuItem;
 	  private bool speedAsCurves = true;
 	  private System.Windows.Forms.ContextMenu speedMenu;
-	  private System.Windows.Forms.MenuItem menuItem5;
+	  private System.Windows.Forms.MenuItem resetMenuItem;
 	  private System.Windows.Forms.ContextMenu linesMenu;
-	  private System.Windows.Forms.MenuItem menuItem6;
-	  private System.Windows.Forms.MenuItem menuItem7;
-	  private System.Windows.Forms.MenuItem menuItem8;
-	  private System.Windows.Forms.MenuItem menuItem9;
+	  private System.Windows.Forms.MenuItem clearMenuItem;
+	  private System.Windows.Forms.MenuItem typeMenuItem;
+	  private System.Windows.Forms.MenuItem typeLinesMenuItem;
+	  private System.Windows.Forms.MenuItem typeCurvesMenuItem;
 	  private bool timingsDrag = false;
 	  private bool linesDrag = false;
 
@@ -128,13 +128,13 @@ namespace Text2Video
       System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(Text2Video));
       this.lines = new System.Windows.Forms.TextBox();
       this.linesMenu = new System.Windows.Forms.ContextMenu();
-      this.menuItem6 = new System.Windows.Forms.MenuItem();
+      this.clearMenuItem = new System.Windows.Forms.MenuItem();
       this.timings = new System.Windows.Forms.PictureBox();
       this.speedMenu = new System.Windows.Forms.ContextMenu();
-      this.menuItem5 = new System.Windows.Forms.MenuItem();
-      this.menuItem7 = new System.Windows.Forms.MenuItem();
-      this.menuItem9 = new System.Windows.Forms.MenuItem();
-      this.menuItem8 = new System.Windows.Forms.MenuItem();
+      this.resetMenuItem = new System.Windows.Forms.MenuItem();
+      this.typeMenuItem = new System.Windows.Forms.MenuItem();
+      this.typeCurvesMenuItem = new System.Windows.Forms.MenuItem();
+      this.typeLinesMenuItem = new System.Windows.Forms.MenuItem();
       this.makeMovieButton = new System.Windows.Forms.Button();
       this.preview = new System.Windows.Forms.PictureBox();
       this.fontButton = new System.Windows.Forms.Button();
@@ -171,10 +171,10 @@ namespace Text2Video
       this.helpButton = new System.Windows.Forms.Button();
       this.saveFileDialog = new System.Windows.Forms.SaveFileDialog();
       this.mainMenu = new System.Windows.Forms.MainMenu();
-      this.menuItem1 = new System.Windows.Forms.MenuItem();
-      this.menuItem2 = new System.Windows.Forms.MenuItem();
-      this.menuItem3 = new System.Windows.Forms.MenuItem();
-      this.menuItem4 = new System.Windows.Forms.MenuItem();
+      this.fileMenuItem = new System.Windows.Forms.MenuItem();
+      this.exitMenuItem = new System.Windows.Forms.MenuItem();
+      this.helpMenuItem = new System.Windows.Forms.MenuItem();
+      this.aboutMenuItem = new System.Windows.Forms.MenuItem();
       ((System.ComponentModel.ISupportInitialize)(this.speedMin)).BeginInit();
       ((System.ComponentModel.ISupportInitialize)(this.speedMax)).BeginInit();
       ((System.ComponentModel.ISupportInitialize)(this.overlap)).BeginInit();
@@ -199,13 +199,13 @@ namespace Text2Video
       // linesMenu
       // 
       this.linesMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-                                                                              this.menuItem6});
+                                                                              this.clearMenuItem});
       // 
-      // menuItem6
+      // clearMenuItem
       // 
-      this.menuItem6.Index = 0;
-      this.menuItem6.Text = "Clear";
-      this.menuItem6.Click += new System.EventHandler(this.menuItem6_Click);
+      this.clearMenuItem.Index = 0;
+      this.clearMenuItem.Text = "Clear";
+      this.clearMenuItem.Click += new System.EventHandler(this.clearMenuItem_Click);
       // 
       // timings
       // 
@@ -225,35 +225,35 @@ namespace Text2Video
       // speedMenu
       // 
       this.speedMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-                                                                              this.menuItem5,
-                                                                              this.menuItem7});
+                                                                              this.resetMenuItem,
+                                                                              this.typeMenuItem});
       // 
-      // menuItem5
+      // resetMenuItem
       // 
-      this.menuItem5.Index = 0;
-      this.menuItem5.Text = "Reset";
-      this.menuItem5.Click += new System.EventHandler(this.menuItem5_Click);
+      this.resetMenuItem.Index = 0;
+      this.resetMenuItem.Text = "Reset";
+      this.resetMenuItem.Click += new System.EventHandler(this.resetMenuItem_Click);
       // 
-      // menuItem7
+      // typeMenuItem
       // 
-      this.menuItem7.Index = 1;
-      this.menuItem7.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-                                                                               this.menuItem9,
-                                                                               this.menuItem8});
-      this.menuItem7.Text = "Type";
+      this.typeMenuItem.Index = 1;
+      this.typeMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+                                                                               this.typeCurvesMenuItem,
+                                                                               this.typeLinesMenuItem});
+      this.typeMenuItem.Text = "Type";
       // 
-      // menuItem9
+      // typeCurvesMenuItem
       // 
-      this.menuItem9.Checked = true;
-      this.menuItem9.Index = 0;
-      this.menuItem9.Text = "Curves";
-      this.menuItem9.Click += new System.EventHandler(this.menuItem9_Click);
+      this.typeCurvesMenuItem.Checked = true;
+      this.typeCurvesMenuItem.Index = 0;
+      this.typeCurvesMenuItem.Text = "Curves";
+      this.typeCurvesMenuItem.Click += new System.EventHandler(this.typeCurvesMenuItem_Click);
       // 
-      // menuItem8
+      // typeLinesMenuItem
       // 
-      this.menuItem8.Index = 1;
-      this.menuItem8.Text = "Lines";
-      this.menuItem8.Click += new System.EventHandler(this.menuItem8_Click);
+      this.typeLinesMenuItem.Index = 1;
+      this.typeLinesMenuItem.Text = "Lines";
+      this.typeLinesMenuItem.Click += new System.EventHandler(this.typeLinesMenuItem_Click);
       // 
       // makeMovieButton
       // 
@@ -281,7 +281,7 @@ namespace Text2Video
       this.fontButton.Size = new System.Drawing.Size(72, 23);
       this.fontButton.TabIndex = 4;
       this.fontButton.Text = "Font";
-      this.fontButton.Click += new System.EventHandler(this.button1_Click);
+      this.fontButton.Click += new System.EventHandler(this.fontButton_Click);
       // 
       // label2
       // 
@@ -364,7 +364,7 @@ namespace Text2Video
       this.hAlign.Size = new System.Drawing.Size(121, 24);
       this.hAlign.TabIndex = 16;
       this.hAlign.Text = "Center";
-      this.hAlign.SelectionChangeCommitted += new System.EventHandler(this.vAlign_SelectionChangeCommitted);
+      this.hAlign.SelectionChangeCommitted += new System.EventHandler(this.alignment_SelectionChangeCommitted);
       // 
       // vAlign
       // 
@@ -377,7 +377,7 @@ namespace Text2Video
       this.vAlign.Size = new System.Drawing.Size(121, 24);
       this.vAlign.TabIndex = 17;
       this.vAlign.Text = "Center";
-      this.vAlign.SelectionChangeCommitted += new System.EventHandler(this.vAlign_SelectionChangeCommitted);
+      this.vAlign.SelectionChangeCommitted += new System.EventHandler(this.alignment_SelectionChangeCommitted);
       // 
       // progressBar
       // 
@@ -575,35 +575,35 @@ namespace Text2Video
       // mainMenu
       // 
       this.mainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-                                                                             this.menuItem1,
-                                                                             this.menuItem3});
+                                                                             this.fileMenuItem,
+                                                                             this.helpMenuItem});
       // 
-      // menuItem1
+      // fileMenuItem
       // 
-      this.menuItem1.Index = 0;
-      this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-                                                                              this.menuItem2});
-      this.menuItem1.Text = "&File";
+      this.fileMenuItem.Index = 0;
+      this.fileMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+                                                                              this.exitMenuItem});
+      this.fileMenuItem.Text = "&File";
       // 
-      // menuItem2
+      // exitMenuItem
       // 
-      this.menuItem2.Index = 0;
-      this.menuItem2.Shortcut = System.Windows.Forms.Shortcut.AltF4;
-      this.menuItem2.Text = "E&xit";
-      this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+      this.exitMenuItem.Index = 0;
+      this.exitMenuItem.Shortcut = System.Windows.Forms.Shortcut.AltF4;
+      this.exitMenuItem.Text = "E&xit";
+      this.exitMenuItem.Click += new System.EventHandler(this.exitMenuItem_Click);
       // 
-      // menuItem3
+      // helpMenuItem
       // 
-      this.menuItem3.Index = 1;
-      this.menuItem3.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-                                                                              this.menuItem4});
-      this.menuItem3.Text = "&Help";
+      this.helpMenuItem.Index = 1;
+      this.helpMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+                                                                              this.aboutMenuItem});
+      this.helpMenuItem.Text = "&Help";
       // 
-      // menuItem4
+      // aboutMenuItem
       // 
-      this.menuItem4.Index = 0;
-      this.menuItem4.Text = "&About";
-      this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+      this.aboutMenuItem.Index = 0;
+      this.aboutMenuItem.Text = "&About";
+      this.aboutMenuItem.Click += new System.EventHandler(this.aboutMenuItem_Click);
       // 
       // Text2Video
       // 
@@ -874,7 +874,7 @@ namespace Text2Video
         
     }
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void fontButton_Click(object sender, System.EventArgs e)
 		{
 		  if(fontDialog.ShowDialog() == DialogResult.OK)
 		    preview.Refresh();
@@ -947,7 +947,7 @@ namespace Text2Video
 		  }
 		}
 
-		private void vAlign_SelectionChangeCommitted(object sender, System.EventArgs e)
+		private void alignment_SelectionChangeCommitted(object sender, System.EventArgs e)
 		{
 		  preview.Refresh();
 		}
@@ -1301,12 +1301,12 @@ namespace Text2Video
 		  MessageBox.Show("You can add ranges like:\r\n- 1-10\r\n- 1,2,3-5,6,7\r\n- a-z", "Help", MessageBoxButtons.OK, MessageBoxIcon.Information);
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void exitMenuItem_Click(object sender, System.EventArgs e)
 		{
 		  Close();
 		}
 
-		private void menuItem5_Click(object sender, System.EventArgs e)
+		private void resetMenuItem_Click(object sender, System.EventArgs e)
 		{
 		  // Restores the three default points: both ends and the middle, at half height.
 		  points.Clear();
@@ -1316,29 +1316,29 @@ namespace Text2Video
 		  timings.Refresh();
 		}
 
-		private void menuItem6_Click(object sender, System.EventArgs e)
+		private void clearMenuItem_Click(object sender, System.EventArgs e)
 		{
 		  lines.Text = "";
 		  preview.Refresh();
 		}
 
-		private void menuItem9_Click(object sender, System.EventArgs e)
+		private void typeCurvesMenuItem_Click(object sender, System.EventArgs e)
 		{
-		  menuItem9.Checked = true;
-		  speedAsCurves = menuItem9.Checked;
-		  menuItem8.Checked = !menuItem9.Checked;
+		  typeCurvesMenuItem.Checked = true;
+		  speedAsCurves = typeCurvesMenuItem.Checked;
+		  typeLinesMenuItem.Checked = !typeCurvesMenuItem.Checked;
 		  timings.Refresh();
 		}
 
-		private void menuItem8_Click(object sender, System.EventArgs e)
+		private void typeLinesMenuItem_Click(object sender, System.EventArgs e)
 		{
-		  menuItem8.Checked = true;
-		  menuItem9.Checked = !menuItem8.Checked;
-		  speedAsCurves = !menuItem8.Checked;
+		  typeLinesMenuItem.Checked = true;
+		  typeCurvesMenuItem.Checked = !typeLinesMenuItem.Checked;
+		  speedAsCurves = !typeLinesMenuItem.Checked;
 		  timings.Refresh();
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void aboutMenuItem_Click(object sender, System.EventArgs e)
 		{
 		  About aboutDialog = new About();
 		  aboutDialog.ShowDialog();

@@ -30,7 +30,7 @@ namespace Text2Video.Tests
     void LargeFont()
     {
       app.Get<FontDialog>("fontDialog").Font = new Font("Arial", 60);
-      app.Press("button1_Click");
+      app.Press("fontButton_Click");
     }
 
     void Drag(int fromX, int fromY, int toX, int toY)
@@ -100,7 +100,7 @@ namespace Text2Video.Tests
     {
       Add("1-3");
       Lines.Select(0, 1);
-      app.Get<MenuItem>("menuItem6").PerformClick();
+      app.Get<MenuItem>("clearMenuItem").PerformClick();
       Assert.Equal("", Lines.Text);
       Assert.Empty(app.Preview().Ink(Color.White));
     }
@@ -143,7 +143,7 @@ namespace Text2Video.Tests
 
       app.Get<ComboBox>("hAlign").SelectedItem = "Right";
       app.Get<ComboBox>("vAlign").SelectedItem = "Top";
-      app.Call("vAlign_SelectionChangeCommitted");
+      app.Call("alignment_SelectionChangeCommitted");
       Bitmap moved = app.Preview();
       ink = moved.Ink(Color.Blue);
       Assert.True(ink.Min(p => p.X) > moved.Width / 2);
@@ -215,7 +215,7 @@ namespace Text2Video.Tests
       Drag(526, 68, 600, 68);
       Assert.Equal(new[] { new PointF(0, 20), new PointF(526, 68) }, Points);
 
-      app.Get<MenuItem>("menuItem5").PerformClick();
+      app.Get<MenuItem>("resetMenuItem").PerformClick();
       Assert.Equal(new[] { new PointF(0, 68), new PointF(264, 68), new PointF(526, 68) }, Points);
     }
 
@@ -252,8 +252,8 @@ namespace Text2Video.Tests
       Drag(0, 68, 0, 0);
       Drag(526, 68, 526, 0);
       int curved = app.MakeMovie().Frames;
-      app.Get<MenuItem>("menuItem8").PerformClick();
-      Assert.False(app.Get<MenuItem>("menuItem9").Checked);
+      app.Get<MenuItem>("typeLinesMenuItem").PerformClick();
+      Assert.False(app.Get<MenuItem>("typeCurvesMenuItem").Checked);
       // At x = 132 the segment from (0,0) to (264,135) is at row 67 or 68: 12.5 frames, so 13 a line.
       Assert.Equal(26, app.MakeMovie().Frames);
       Assert.True(curved > 26);
@@ -324,14 +324,14 @@ namespace Text2Video.Tests
     [Fact]
     public void Job13_ExitClosesTheWindow()
     {
-      app.Get<MenuItem>("menuItem2").PerformClick();
+      app.Get<MenuItem>("exitMenuItem").PerformClick();
       Assert.True(app.Form.IsDisposed);
     }
 
     [Fact]
     public void Job14_AboutOpensTheDialogAndOkClosesIt()
     {
-      app.Press(() => app.Get<MenuItem>("menuItem4").PerformClick());
+      app.Press(() => app.Get<MenuItem>("aboutMenuItem").PerformClick());
       Assert.Equal("About Text2Video: ", Assert.Single(app.Dialogs));
       Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is About);
     }
