@@ -61,7 +61,7 @@ namespace Text2Video{
       return(List.Contains(value));
     }
     public PointF Value(PointF value){
-      return(PointF)value;
+      return(value);
     }
     /// <summary>
     /// Copies the points in list order, which is the order DrawCurve and DrawLines connect them in.

@@ -680,7 +680,7 @@ namespace Text2Video
 		    else
 		      blackPen.Color = Color.Black;
 		    // Each handle is a square of side CPSIZE centred on its point.
-		    g.DrawRectangle(blackPen, p.X-3, p.Y-3, 6, 6);
+		    g.DrawRectangle(blackPen, p.X-CPSIZE/2, p.Y-CPSIZE/2, CPSIZE, CPSIZE);
 		  }
 		  blackPen.Dispose();
 		}
@@ -774,9 +774,6 @@ namespace Text2Video
 
 		    // In case there is not text on the above line - then index will be to large.
 		    if(index < lines.Lines.Length && index > -1){
-
-              // The content of the line (if any).
-              string line = lines.Lines[index];
 
               // Position the cursor on the line in the textbox.
               int currentLine = 0;
@@ -913,9 +910,6 @@ namespace Text2Video
 		    // In case there is not text on the above line - then index will be to large.
 		    if(index < lines.Lines.Length && index > -1){
 		      
-              // The content of the line (if any).
-              string line = lines.Lines[index];
-
               // Position the cursor on the line in the textbox.
               int currentLine = 0;
               int startPos;
@@ -1077,7 +1071,7 @@ namespace Text2Video
 		      float min = (float)speedMin.Value * fps;
               
               // Width of each line in pixels.		      
-		      float lineDelta = (float)(timings.Width) / (float)(lines.Lines.Length);
+		      float lineDelta = (float)timings.Width / lines.Lines.Length;
 		      
 		      for(int line=0;line<lines.Lines.Length;line++){
 		        
@@ -1107,7 +1101,7 @@ namespace Text2Video
 
 		        // Overlap in frames: 0.5 s at 25 fps gives 12.5, rounded to 13 for the comparison
 		        // below.
-		        float overlapFrames = (float)((float)overlap.Value*fps);
+		        float overlapFrames = (float)overlap.Value*fps;
 		        
 		        // Write the frames.
 		        for(float i=0;i < time; i++){
